@@ -159,7 +159,7 @@ namespace Oracle.DataAccess.Client
         public OracleDataReader ExecuteReader()
         {
             if (CommandType == CommandType.Text)
-                return new OracleDataReader(Query(ToNpgsql()));
+                return new OracleDataReader(Query());
             ExecuteNonQuery();
             return new OracleDataReader(Parameters.Select(p => p.Value).OfType<OracleRefCursor>().First().Rows);
         }

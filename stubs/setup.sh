@@ -24,17 +24,16 @@ done
 
 dotnet build Long_Absentee.slnx -nologo -v quiet
 
-# The mail stand-in answers on the address that the program's App.config names.
-url=$(grep -o 'http://localhost[^"]*' src/Long_Absentee/App.config)
-port=${url#http://localhost:}
-port=${port%%/*}
+# The mail stand-in answers on the address that the program's App.config names; it logs a first
+# line once it listens.
+log=$root/stubs/Mail_Service/Mail_Service.log
 if ! pgrep -f "$root/stubs/Mail_Service/bin" >/dev/null; then
-    nohup mono "$root/stubs/Mail_Service/bin/Debug/net48/Mail_Service.exe" "$url" "$root/stubs/mail" \
-        >"$root/stubs/Mail_Service/Mail_Service.log" 2>&1 &
+    nohup mono "$root/stubs/Mail_Service/bin/Debug/net48/Mail_Service.exe" \
+        "$(grep -o 'http://localhost[^"]*' src/Long_Absentee/App.config)" "$root/stubs/mail" >"$log" 2>&1 &
 fi
 for _ in $(seq 50); do
-    (exec 3<>"/dev/tcp/localhost/$port") 2>/dev/null && exit 0
+    grep -q '^Mail_Service: ' "$log" && exit 0
     sleep 0.2
 done
-echo "the mail stand-in did not start: see stubs/Mail_Service/Mail_Service.log" >&2
+echo "the mail stand-in did not start: see $log" >&2
 exit 1

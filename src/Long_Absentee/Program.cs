@@ -272,12 +272,12 @@ namespace Long_Absentee
                 // TEST holds one row per active employee whose latest hire record is a return
                 // (ACTION_TYPE 'RFL'). The latest record is found by the greatest
                 // EFFECTIVE_FROM_DATE, with ties broken by the greatest ACTION_SERIAL. The window
-                // is 90 days counted from the return date, including that day, and is cut short at
-                // today. For a return on the 1st the window ends on the 90th day, or today if that
-                // comes first.
+                // is 90 days counted from the return date, including that day. Until that 90th day
+                // comes the window is NULL, so the join below finds no attendance and the employee
+                // is not listed yet.
                 sq = " WITH TEST AS(" +
             "select A.EMP_CODE, B.FULL_NAME,COMMON.DIVNAME(DIVISION_CODE)DIVISION,REGION_CODE,CONTROLLING_CODE,BRANCH_CODE,a.EFFECTIVE_FROM_DATE," +
-            "(CASE WHEN EFFECTIVE_FROM_DATE+89> TRUNC(SYSDATE) THEN TRUNC(SYSDATE) ELSE EFFECTIVE_FROM_DATE+89 END) EFFECTIVE_TO_DATE" +
+            "(CASE WHEN EFFECTIVE_FROM_DATE+89> TRUNC(SYSDATE) THEN NULL ELSE EFFECTIVE_FROM_DATE+89 END) EFFECTIVE_TO_DATE" +
              " from htt_emp_hire a,HTM_EMPLOYEE B where " +
              "a.EFFECTIVE_FROM_DATE=(select max(b.EFFECTIVE_FROM_DATE) from htt_emp_hire b where a.emp_code=b.emp_code )" +
             " and a.ACTION_SERIAL=(select max(c.ACTION_SERIAL) from htt_emp_hire c where a.emp_code=c.emp_code and a.EFFECTIVE_FROM_DATE=c.EFFECTIVE_FROM_DATE)" +
@@ -294,8 +294,7 @@ namespace Long_Absentee
             " where ACTUAL_ATT_DAYS<=3";
 
                 // Unlike the first mail, nothing is marked after this one goes out. The same
-                // employees are listed again every day until they attend more than three days or
-                // their latest hire record changes.
+                // employees are listed again every day until their latest hire record changes.
                 dsnew = o.DTSET(sq);
                 // With no returned staff below the threshold, the second mail is skipped.
                 if (dsnew.Tables[0].Rows.Count > 0)

@@ -59,24 +59,29 @@ namespace Long_Absentee.Tests
         {
             Exec("INSERT INTO COMMON.DIVISION VALUES (:code, :name)", P("code", "D9"), P("name", "Ninth Division"));
             Employee("RF-0001", "D9");
-            Hire("RF-0001", 20, 1, "RFL");
-            for (int day = 20; day > 15; day--)
+            Hire("RF-0001", 100, 1, "RFL");
+            for (int day = 100; day > 95; day--)
                 Attend("RF-0001", day, day % 2);
             Employee("RF-0002", "D9");
-            Hire("RF-0002", 20, 1, "RFL");
-            for (int day = 20; day > 16; day--)
+            Hire("RF-0002", 100, 1, "RFL");
+            for (int day = 100; day > 96; day--)
                 Attend("RF-0002", day);
             // A later record on the same day than the return: the return is no longer the latest.
             Employee("RF-0003", "D9");
-            Hire("RF-0003", 20, 1, "RFL");
-            Hire("RF-0003", 20, 2, "TRANSFER");
-            Attend("RF-0003", 19);
+            Hire("RF-0003", 100, 1, "RFL");
+            Hire("RF-0003", 100, 2, "TRANSFER");
+            Attend("RF-0003", 99);
+            // Back for less than 90 days: not listed yet, however few days attended.
+            Employee("RF-0004", "D9");
+            Hire("RF-0004", 20, 1, "RFL");
+            Attend("RF-0004", 19);
 
             Run();
             string mail = Assert.Single(Mails("Attendance Data Not Available After 90 Days of RFL "));
             Assert.Contains("RF-0001", mail);
             Assert.DoesNotContain("RF-0002", mail);
             Assert.DoesNotContain("RF-0003", mail);
+            Assert.DoesNotContain("RF-0004", mail);
             Assert.Contains("Ninth Division", mail);
             // Five days on record, two of them attended.
             Assert.Contains("'MsoNormal'>5  </p></td><td><p align='center' class='MsoNormal'>2  </p>", mail);
@@ -88,8 +93,8 @@ namespace Long_Absentee.Tests
             Employee("LA-0001", "D1");
             Attend("LA-0001", 45);
             Employee("RF-0001", "D1");
-            Hire("RF-0001", 20, 1, "RFL");
-            Attend("RF-0001", 19);
+            Hire("RF-0001", 100, 1, "RFL");
+            Attend("RF-0001", 99);
 
             // A copy of the program whose mail service address has nothing listening.
             string copy = Path.Combine(Path.GetTempPath(), "Long_Absentee.unreachable");

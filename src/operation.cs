@@ -109,6 +109,7 @@ public class operation
         }
         cmd = new OracleCommand(sqlstr, con);
         cmd.ExecuteNonQuery();
+        cmd.Dispose();
     }
 
     public void sqedit(string sqlstr)
@@ -119,6 +120,7 @@ public class operation
         }
         cmd = new OracleCommand(sqlstr, con);
         cmd.ExecuteNonQuery();
+        cmd.Dispose();
 
     }
     public void sqdelete(string sqlstr)
@@ -129,6 +131,7 @@ public class operation
         }
         cmd = new OracleCommand(sqlstr, con);
         cmd.ExecuteNonQuery();
+        cmd.Dispose();
     }
 
     public void ProcedureExec(string SqlStr, OracleParameter[] Param)

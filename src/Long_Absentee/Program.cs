@@ -15,9 +15,9 @@ namespace Long_Absentee
         {
             // The log file sits next to the executable, and CreateText overwrites it on every run,
             // so it only ever holds the latest run.
-            string pathh = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string exeFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-             using (StreamWriter sw = File.CreateText(pathh + @"\logfile.txt"))
+             using (StreamWriter sw = File.CreateText(exeFolder + @"\logfile.txt"))
             {
               
             DataSet dsnew;
@@ -39,10 +39,9 @@ namespace Long_Absentee
                 o.ProcExecNoParam("schedular_process.LONG_ABSENT");
                 sw.WriteLine("schedular_process.LONG_ABSENT: Success");
             }
-            catch (Exception x1)
+            catch (Exception ex)
             {
-                string ms1 = x1.Message;
-                sw.WriteLine("Exception Message:" + ms1);
+                sw.WriteLine("Exception Message:" + ex.Message);
             }
 
                 // The single catch below covers both mails. An error in the first one, such as a
@@ -224,7 +223,7 @@ namespace Long_Absentee
                             "<p class='MsoNormal'>" +
                                 "HR team.</p>" +
                         "</td> " +
-                   "</tr> </table>"; ;
+                   "</tr> </table>";
 
                     finalstring = string.Empty;
 
@@ -232,7 +231,7 @@ namespace Long_Absentee
 
                     TO_EMAIL = "hr.lead@company.example,hr.mis@company.example";
 
-                    finalstring = mailservices.MailSendReplyTo(FROM_EMAIL, FROM_EMAIL, TO_EMAIL, CC_EMAIL, BCC_EMAIL, EMAIL_SUBJECT, STRFIN.ToString());
+                    finalstring = mailservices.MailSendReplyTo(FROM_EMAIL, FROM_EMAIL, TO_EMAIL, CC_EMAIL, BCC_EMAIL, EMAIL_SUBJECT, STRFIN);
 
                     // The mail service reports success as the text "SENT", compared here without
                     // regard to case. Any other reply, including an empty one, counts as failure.
@@ -464,7 +463,7 @@ namespace Long_Absentee
                             "<p class='MsoNormal'>" +
                                 "HR team.</p>" +
                         "</td> " +
-                   "</tr> </table>"; ;
+                   "</tr> </table>";
 
                     finalstring = string.Empty;
                     // The sender is set again here because the first block may not have run and
@@ -474,7 +473,7 @@ namespace Long_Absentee
 
                     CC_EMAIL = ""; BCC_EMAIL = "web.admin@company.example,it.support@partner.example";
 
-                    finalstring = mailservices.MailSendReplyTo(FROM_EMAIL, FROM_EMAIL, TO_EMAIL, CC_EMAIL, BCC_EMAIL, EMAIL_SUBJECT, STRFIN.ToString());
+                    finalstring = mailservices.MailSendReplyTo(FROM_EMAIL, FROM_EMAIL, TO_EMAIL, CC_EMAIL, BCC_EMAIL, EMAIL_SUBJECT, STRFIN);
 
                     // A failed second mail triggers a notice to admin and support. No state is
                     // kept either way, so tomorrow's run simply tries again.
@@ -491,12 +490,11 @@ namespace Long_Absentee
                 #endregion
 
                 }
-                catch (Exception x2)
+                catch (Exception ex)
                 {
                     // Only the message is logged. The stack trace and the step that failed are
                     // lost, apart from the section header lines already written.
-                    string ms2 = x2.Message;
-                    sw.WriteLine("Exception Message:" + ms2);
+                    sw.WriteLine("Exception Message:" + ex.Message);
                 }
             }
         }

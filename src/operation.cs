@@ -76,8 +76,7 @@ public class operation
     /// </summary>
     public OracleDataAdapter DaDsSet(string sqlstr)
     {
-        OracleDataAdapter DaSet = new OracleDataAdapter(sqlstr, con);
-        return DaSet;
+        return new OracleDataAdapter(sqlstr, con);
     }
 
     public DataSet TableDset(string sqlstr, string tablestr)
@@ -97,8 +96,7 @@ public class operation
         cmd = new OracleCommand(sqlstr, con);
         // The connection is left open because the reader needs it. The caller must close the
         // reader, then call closecon.
-        OracleDataReader odr = cmd.ExecuteReader();
-        return odr;
+        return cmd.ExecuteReader();
     }
 
     public void sqinsert(string sqlstr)
@@ -249,9 +247,7 @@ public class operation
             cmd.Parameters.Add(Param[counter]);
         }
         // This reader also keeps the shared connection open.
-        OracleDataReader odr = cmd.ExecuteReader();
-
-        return odr;
+        return cmd.ExecuteReader();
     }
 
     public OracleDataReader ProcGetData(string SqlStr, OracleParameter[] Param)
@@ -266,9 +262,7 @@ public class operation
             cmd.Parameters.Add(Param[counter]);
         }
         // This reader also keeps the shared connection open.
-        OracleDataReader odr = cmd.ExecuteReader();
-
-        return odr;
+        return cmd.ExecuteReader();
     }
 
     public DataSet ProcGetDataSet(string SqlStr, OracleParameter[] Param)
